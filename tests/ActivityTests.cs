@@ -50,7 +50,7 @@ public class ActivityTests
         Game.Start();
         ExampleColony colony = new ExampleColony();
         IntVec3 target = new LearningGiver_NatureRunning().TryGiveJob(colony.Child).targetA.Cell;
-        Assert.True(target.z >= 15 && target.x >= 15 && colony.Map.terrain[colony.Map.Index(target)].natural);
+        Assert.True(target.z >= 15 && target.x >= 15 && target.GetTerrain(colony.Map).natural);
 
         Settings.mapEdgeBuffer = 5;
         Settings.avoidPredators = true;
