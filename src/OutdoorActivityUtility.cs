@@ -39,8 +39,8 @@ internal static class OutdoorActivityUtility
             return false;
         }
 
-        int num = HelicopterParenting_Mod.Settings.mapEdgeBuffer;
-        return cell.x < num || cell.z < num || cell.x >= map.Size.x - num || cell.z >= map.Size.z - num;
+        int edgeBuffer = HelicopterParenting_Mod.Settings.mapEdgeBuffer;
+        return cell.x < edgeBuffer || cell.z < edgeBuffer || cell.x >= map.Size.x - edgeBuffer || cell.z >= map.Size.z - edgeBuffer;
     }
 
     /// <summary>
@@ -53,7 +53,7 @@ internal static class OutdoorActivityUtility
             return false;
         }
 
-        float num = HelicopterParenting_Mod.Settings.predatorScanRadius;
+        float scanRadius = HelicopterParenting_Mod.Settings.predatorScanRadius;
         IReadOnlyList<Pawn> allPawnsSpawned = map.mapPawns.AllPawnsSpawned;
         for (int i = 0; i < allPawnsSpawned.Count; i++)
         {
@@ -77,7 +77,7 @@ internal static class OutdoorActivityUtility
 
             // Straight-line distance with an inclusive limit, so at radius 15 a predator exactly
             // 15 cells away counts as a threat.
-            if (pawn.Position.DistanceTo(cell) <= num)
+            if (pawn.Position.DistanceTo(cell) <= scanRadius)
             {
                 return true;
             }
@@ -153,9 +153,9 @@ internal static class OutdoorActivityUtility
                     return false;
                 }
 
-                foreach (Thing item in nearbyRegion.ListerThings.ThingsInGroup(ThingRequestGroup.BuildingArtificial))
+                foreach (Thing building in nearbyRegion.ListerThings.ThingsInGroup(ThingRequestGroup.BuildingArtificial))
                 {
-                    if (item.Faction != null)
+                    if (building.Faction != null)
                     {
                         foundNearbyRegionWithBuildings = true;
                         regionContainsOwnedBuildingCache[nearbyRegion] = true;
@@ -173,9 +173,9 @@ internal static class OutdoorActivityUtility
             }
 
             // Among regions that yield a cell, the one nearest the pawn is kept.
-            if (CellFinder.TryFindRandomCellInRegion(region, cell => NatureRunningCellValidator(searcher, cell), out var result) && (!bfsTarget.IsValid || searcher.Position.DistanceTo(bfsTarget.Cell) > searcher.Position.DistanceTo(result)))
+            if (CellFinder.TryFindRandomCellInRegion(region, cell => NatureRunningCellValidator(searcher, cell), out var regionCell) && (!bfsTarget.IsValid || searcher.Position.DistanceTo(bfsTarget.Cell) > searcher.Position.DistanceTo(regionCell)))
             {
-                bfsTarget = result;
+                bfsTarget = regionCell;
             }
 
             return false;
@@ -235,31 +235,31 @@ internal static class OutdoorActivityUtility
                 return false;
             }
 
-            List<Thing> list = region.ListerThings.ThingsInGroup(ThingRequestGroup.Bed);
-            for (int i = 0; i < list.Count; i++)
+            List<Thing> beds = region.ListerThings.ThingsInGroup(ThingRequestGroup.Bed);
+            for (int i = 0; i < beds.Count; i++)
             {
-                if (list[i].Faction == Faction.OfPlayer)
+                if (beds[i].Faction == Faction.OfPlayer)
                 {
-                    nearbyColonyThings.Add(list[i]);
+                    nearbyColonyThings.Add(beds[i]);
                 }
             }
 
-            List<Thing> list2 = region.ListerThings.ThingsInGroup(ThingRequestGroup.BuildingArtificial);
-            for (int j = 0; j < list2.Count; j++)
+            List<Thing> buildings = region.ListerThings.ThingsInGroup(ThingRequestGroup.BuildingArtificial);
+            for (int j = 0; j < buildings.Count; j++)
             {
                 // The Contains check keeps a bed from being added twice if it also appears in the
                 // artificial-building group.
-                if (list2[j].Faction == Faction.OfPlayer && !nearbyColonyThings.Contains(list2[j]))
+                if (buildings[j].Faction == Faction.OfPlayer && !nearbyColonyThings.Contains(buildings[j]))
                 {
-                    nearbyColonyThings.Add(list2[j]);
+                    nearbyColonyThings.Add(buildings[j]);
                 }
             }
 
             // The first region with a valid cell ends the search, so the result is the nearest
             // region's random pick rather than the best cell, within at most 45 regions.
-            if (CellFinder.TryFindRandomCellInRegion(region, cell => SkyDreamCellValidator(cell, pawn, nearbyColonyThings), out var result2))
+            if (CellFinder.TryFindRandomCellInRegion(region, cell => SkyDreamCellValidator(cell, pawn, nearbyColonyThings), out var regionCell))
             {
-                foundCell = result2;
+                foundCell = regionCell;
                 return true;
             }
 
@@ -296,9 +296,9 @@ internal static class OutdoorActivityUtility
         {
             for (int i = 0; i < nearbyColonyThings.Count; i++)
             {
-                float num = nearbyColonyThings[i].Position.DistanceTo(cell);
+                float distance = nearbyColonyThings[i].Position.DistanceTo(cell);
                 // Any player bed or building within 35 cells rejects the cell.
-                if (num < 35f)
+                if (distance < 35f)
                 {
                     return false;
                 }
